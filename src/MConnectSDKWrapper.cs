@@ -1,7 +1,6 @@
 using MConnectSDK;
 using Step.Config;
 using Step.Database.Controllers;
-using Step.Model.DataObj;
 using Step.Model.DTOModels;
 using System;
 using System.Collections.Generic;
