@@ -1,3 +1,4 @@
+using Step.Config;
 using Step.TellaNia.Builders;
 using Step.TellaNia.Events;
 using Step.TellaNia.Exceptions;
@@ -19,12 +20,12 @@ namespace Step.TellaNia
         private SSHAdapter SSHAdapter;
 
         /// <summary>
-        /// Defaults to a local gateway with fixed credentials; use the other constructor for any
-        /// remote host.
+        /// Defaults to a local gateway as root, with the password of the startup settings; use the
+        /// other constructor for any remote host.
         /// </summary>
         public GatewayController()
         {
-            SSHAdapter = new SSHAdapter("localhost", "root", "root");
+            SSHAdapter = new SSHAdapter("localhost", "root", ServerConfig.ServerStartupConfig.GatewayPassword);
         }
         public GatewayController(string hostname, string username, string password)
         {

@@ -12,14 +12,14 @@ using TeamDev.SDK.MVVM;
 namespace Step.TellaNia
 {
 	/// <summary>
-	/// Client, cancellation source and licence are static, so every instance shares them; Dispose
-	/// cancels the shared source for all instances and it cannot be reset.
+	/// Client and licence are static, so every instance shares them; each instance has its own
+	/// cancellation source, which Dispose cancels for that instance alone.
 	/// </summary>
 	public class MConnectSDKWrapper : IDisposable
 	{
 		private static MConnectClient _client { get; set; }
-		private static CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
-		private CancellationToken _cancellationToken = _cancellationTokenSource.Token;
+		private CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
+		private CancellationToken _cancellationToken => _cancellationTokenSource.Token;
 		private static LicenseData License = new LicenseData();
 
 		public MConnectSDKWrapper()

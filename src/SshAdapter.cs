@@ -138,6 +138,10 @@ namespace Step.TellaNia
                 // Appends the full exception text, including its stack trace, to the message.
                 throw new GatewayException("Unknown Error: " + e);
             }
+            finally
+            {
+                sshGatewayClient.Dispose();
+            }
 
             return response;
 

@@ -20,5 +20,11 @@ namespace Step.Config
         /// Language given to new local users.
         /// </summary>
         public string Language { get; set; } = "en";
+
+        /// <summary>
+        /// Root password of the local gateway that GatewayController's parameterless constructor
+        /// reaches; none is built in.
+        /// </summary>
+        public string GatewayPassword { get; set; } = "";
     }
 }

@@ -14,8 +14,7 @@ namespace Step.TellaNia.Tests
 {
     /// <summary>
     /// Runs MConnectSDKWrapper against the cloud stand-in of stubs/sdk, SQLite and the Redis server
-    /// that stubs/start.sh starts. The wrapper is not disposed: that would cancel the token that
-    /// every wrapper of the process shares.
+    /// that stubs/start.sh starts.
     /// </summary>
     public class MConnectSDKWrapperTests
     {
@@ -36,6 +35,12 @@ namespace Step.TellaNia.Tests
             {
                 Directory.SetCurrentDirectory(workingDirectory);
             }
+
+            MConnectSDKWrapper disposed = new MConnectSDKWrapper();
+            disposed.Dispose();
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => disposed.InitSDK());
+            Assert.True(await wrapper.InitSDK());
+            Assert.True(await new MConnectSDKWrapper().InitSDK());
         }
 
         [Fact]
