@@ -62,12 +62,12 @@ namespace Step.TellaNia
         /// </summary>
         public GatewayNetworkConfiguration ReadGatewayNetworkConfiguration()
         {
-            return ElaborateConfigFromSshNetworkCommand(SSHAdapter.SendSSHCommand("sudo ./getNetworkConfiguration.sh "));
+            return ElaborateConfigFromSshNetworkCommand(SSHAdapter.SendSSHCommand(TALDARENConnectConstants.SSH_GET_NETWORK_COMMAND));
         }
 
         public GatewayProxyConfiguration ReadGatewayProxyConfiguration()
         {
-            return ElaborateConfigFromSshProxyCommand(SSHAdapter.SendSSHCommand("sudo ./getProxyConfiguration.sh "));
+            return ElaborateConfigFromSshProxyCommand(SSHAdapter.SendSSHCommand(TALDARENConnectConstants.SSH_GET_PROXY_COMMAND));
         }
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace Step.TellaNia
             if (timeout < 0)
                 throw new ArgumentOutOfRangeException("Timeout must be > 0");
 
-            return ElaborateTestConnectionCommand(SSHAdapter.SendSSHCommand("sudo ./testConnection.sh " + timeout));
+            return ElaborateTestConnectionCommand(SSHAdapter.SendSSHCommand(TALDARENConnectConstants.SSH_TEST_CONNECTION_COMMAND + timeout));
         }
 
         /// <summary>
@@ -133,14 +133,14 @@ namespace Step.TellaNia
 
             foreach (string line in lines)
             {
-                if (line.StartsWith("IP_ADDRESS="))
-                    DecodeNetworkIPAddress(line.Remove(0, "IP_ADDRESS=".Length).Trim(), ref configuration);
-                else if (line.StartsWith("DEFAULT_GATEWAY="))
-                    DecodeNetworkDefGateway(line.Remove(0, "DEFAULT_GATEWAY=".Length).Trim(), ref configuration);
-                else if (line.StartsWith("DNS_IP="))
-                    DecodeNetworkDnsIp(line.Remove(0, "DNS_IP=".Length).Trim(), ref configuration);
-                else if (line.StartsWith("DNS_SUFFIX="))
-                    DecodeNetworkDnsPrefix(line.Remove(0, "DNS_SUFFIX=".Length).Trim(), ref configuration);
+                if (line.StartsWith(TALDARENConnectConstants.IP_ADDR_LABEL))
+                    DecodeNetworkIPAddress(line.Remove(0, TALDARENConnectConstants.IP_ADDR_LABEL.Length).Trim(), ref configuration);
+                else if (line.StartsWith(TALDARENConnectConstants.GATEWAY_LABEL))
+                    DecodeNetworkDefGateway(line.Remove(0, TALDARENConnectConstants.GATEWAY_LABEL.Length).Trim(), ref configuration);
+                else if (line.StartsWith(TALDARENConnectConstants.DNSIP_LABEL))
+                    DecodeNetworkDnsIp(line.Remove(0, TALDARENConnectConstants.DNSIP_LABEL.Length).Trim(), ref configuration);
+                else if (line.StartsWith(TALDARENConnectConstants.DNSPREFIX_LABEL))
+                    DecodeNetworkDnsPrefix(line.Remove(0, TALDARENConnectConstants.DNSPREFIX_LABEL.Length).Trim(), ref configuration);
             }
 
             return configuration;
@@ -152,10 +152,10 @@ namespace Step.TellaNia
 
             foreach (string line in lines)
             {
-                if (line.StartsWith("PROXY="))
-                    DecodeProxyAddress(line.Remove(0, "PROXY=".Length).Trim(), ref configuration);
-                else if (line.StartsWith("NO_PROXY="))
-                    DecodeNoProxyUrls(line.Remove(0, "NO_PROXY=".Length).Trim(), ref configuration);
+                if (line.StartsWith(TALDARENConnectConstants.PROXY_ADDR_LABEL))
+                    DecodeProxyAddress(line.Remove(0, TALDARENConnectConstants.PROXY_ADDR_LABEL.Length).Trim(), ref configuration);
+                else if (line.StartsWith(TALDARENConnectConstants.NO_PROXY_LABEL))
+                    DecodeNoProxyUrls(line.Remove(0, TALDARENConnectConstants.NO_PROXY_LABEL.Length).Trim(), ref configuration);
             }
 
             return configuration;
@@ -221,7 +221,7 @@ namespace Step.TellaNia
         private void DecodeNetworkDefGateway(string stringValue, ref GatewayNetworkConfiguration configuration)
         {
             // "none" means no default gateway, stored as null.
-            if (stringValue == "none")
+            if (stringValue == TALDARENConnectConstants.UNDEF_VALUE)
             {
                 configuration.defaultGatewayAddress = null;
             }
@@ -238,7 +238,7 @@ namespace Step.TellaNia
 
         private void DecodeNetworkDnsIp(string stringValue, ref GatewayNetworkConfiguration configuration)
         {
-            if (stringValue == "none")
+            if (stringValue == TALDARENConnectConstants.UNDEF_VALUE)
             {
                 configuration.dnsAddresses = null;
             }
@@ -275,7 +275,7 @@ namespace Step.TellaNia
 
         private void DecodeNetworkDnsPrefix(string stringValue, ref GatewayNetworkConfiguration configuration)
         {
-            if (stringValue == "none")
+            if (stringValue == TALDARENConnectConstants.UNDEF_VALUE)
             {
                 configuration.dnsPrefixes = null;
             }
@@ -305,7 +305,7 @@ namespace Step.TellaNia
         /// </summary>
         private void DecodeProxyAddress(string stringValue, ref GatewayProxyConfiguration configuration)
         {
-            if (stringValue == "none")
+            if (stringValue == TALDARENConnectConstants.UNDEF_VALUE)
             {
                 configuration.hasProxy = false;
             }
@@ -369,7 +369,7 @@ namespace Step.TellaNia
 
         private void DecodeNoProxyUrls(string stringValue, ref GatewayProxyConfiguration configuration)
         {
-            if (stringValue == "none")
+            if (stringValue == TALDARENConnectConstants.UNDEF_VALUE)
             {
                 configuration.noproxyAddresses = null;
             }
@@ -397,11 +397,11 @@ namespace Step.TellaNia
 
         private void DecodeConnectionStatus(string stringValue, ref GatewayConnectionStatus status)
         {
-            if (stringValue == "OK")
+            if (stringValue == TALDARENConnectConstants.CONNECTION_OK_VALUE)
                 status = GatewayConnectionStatus.OK;
-            else if (stringValue == "NO_WEB")
+            else if (stringValue == TALDARENConnectConstants.CONNECTION_NOWEB_VALUE)
                 status = GatewayConnectionStatus.WEB_ERROR;
-            else if (stringValue == "NO_PORTS")
+            else if (stringValue == TALDARENConnectConstants.CONNECTION_NOPORT_VALUE)
                 status = GatewayConnectionStatus.PORT_ERROR;
             else
                 throw new GatewayException("Internal Gateway Error during Connection-Test (bad format): " + stringValue);

@@ -31,7 +31,7 @@ namespace Step.TellaNia
 		public async Task<bool> InitSDK()
         {
 			// The configuration file path is relative to the process working directory.
-			var res = await _client.InitSDKAsync("./example-mconnect.conf.yaml", _cancellationToken, null);
+			var res = await _client.InitSDKAsync(TALDARENConnectConstants.YAML_CONFIG_FILE, _cancellationToken, null);
 			return ConnectionIsOk(res);
         }
 		public async Task<bool> CheckActivationData()
