@@ -24,7 +24,7 @@ namespace Step.TellaNia
         public override string ToString()
         {
             return "hasProxy: " + hasProxy.ToString() + Environment.NewLine +
-                "address: " + (address != null ? address.ToString() : "null") + Environment.NewLine +
+                "address: " + (address != null ? address : "null") + Environment.NewLine +
                 "port: " + (port != 0 ? port.ToString() : "null") + Environment.NewLine +
                 "username: " + (username != null ? username : "null") + Environment.NewLine +
                 "password: " + (password != null ? password : "null") + Environment.NewLine +

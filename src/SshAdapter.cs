@@ -317,7 +317,7 @@ namespace Step.TellaNia
                 {
                     // The no-proxy list is joined with commas and quoted as a single argument; an
                     // empty list still appends ''.
-                    proxyCmd.Append(ShellQuote(string.Join(",", (configuration.noproxyAddresses))));
+                    proxyCmd.Append(ShellQuote(string.Join(",", configuration.noproxyAddresses)));
                 }
             }
 
@@ -368,7 +368,7 @@ namespace Step.TellaNia
 
             // dns ip addresses 
             if (configuration.dnsAddresses != null)
-                dnsCmd.Append(string.Join((","), configuration.dnsAddresses));
+                dnsCmd.Append(string.Join(",", configuration.dnsAddresses));
 
             // A null list yields the bare script command with no argument.
             return dnsCmd.ToString();
